@@ -36,10 +36,7 @@ namespace BuySmithingParts
         public override void RegisterEvents()
         {
             CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, addBlackSmithDialogLines);
-            // The daily refresh runs on a separate task, so it reads Hero.MainHero.Gold and
-            // rebuilds currentInventory off the game thread; a dialog condition or trade screen
-            // reading currentInventory at the same moment can see the list being replaced.
-            CampaignEvents.AfterDailyTickEvent.AddNonSerializedListener(this, () => new Task(() => refreshcurrentInventory()).Start());
+            CampaignEvents.AfterDailyTickEvent.AddNonSerializedListener(this, () => refreshcurrentInventory());
         }
         public void refreshlockedParts()
         {
@@ -139,19 +136,17 @@ namespace BuySmithingParts
 
             refreshlockedParts();
             List<CraftingPiece> availablelockedParts = new List<CraftingPiece>();
-            // Only parts costing strictly less than the hero's current gold are offered; with 1000
-            // gold a 1000-cost part is left out.
-            availablelockedParts = lockedParts.Where(x => getPriceToUnlock(x) < Hero.MainHero.Gold).ToList();
+            // Only parts the hero can pay for with the current gold are offered.
+            availablelockedParts = lockedParts.Where(x => getPriceToUnlock(x) <= Hero.MainHero.Gold).ToList();
 
-            // If max_options does not parse, TryParse sets it to 0 rather than leaving 6, and
-            // nothing is offered.
+            // A setting that does not parse leaves the count in force.
             int max_options = 6;
-            int.TryParse(EasyConfig.ReadConfigValue(this, "max_options", "6"), out max_options);
+            if (int.TryParse(EasyConfig.ReadConfigValue(this, "max_options", "6"), out int parsedOptions)) max_options = parsedOptions;
             String UseDialog = EasyConfig.ReadConfigValue(this, "usedialog", "false").ToUpper();
             // With dialog disabled, max_trade_options overrides the count and falls back to
             // max_options when it is not set.
-            if (UseDialog == "FALSE")
-                int.TryParse(EasyConfig.ReadConfigValue(this, "max_trade_options", max_options.ToString()), out max_options); //If dialog is disabled check for max_trade_options config and use max_options if its not found
+            if (UseDialog == "FALSE" && int.TryParse(EasyConfig.ReadConfigValue(this, "max_trade_options", max_options.ToString()), out int parsedTradeOptions))
+                max_options = parsedTradeOptions; //If dialog is disabled check for max_trade_options config and use max_options if its not found
 
 
             currentInventory = new List<CraftingPiece>();
@@ -374,14 +369,10 @@ namespace BuySmithingParts
             }
         }
 
-        /// <summary>
-        /// Looks only on the Crafting type, whatever object is passed; the object is used only as
-        /// the target of the invoke.
-        /// </summary>
         public Object callPrivateMethod(Object o, string methodname, Object[] args)
         {
-            MethodInfo dynObj = typeof(TaleWorlds.Core.Crafting).GetMethod(methodname, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            if (dynObj == null) dynObj = typeof(TaleWorlds.Core.Crafting).GetMethod(methodname, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            MethodInfo dynObj = o.GetType().GetMethod(methodname, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            if (dynObj == null) dynObj = o.GetType().GetMethod(methodname, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             if (dynObj != null)
             {
                 return dynObj.Invoke(o, args);
@@ -482,7 +473,7 @@ namespace BuySmithingParts
             offeredInTrade = new List<(EquipmentElement, CraftingPiece)> { };
 
             int max_options = 16;
-            int.TryParse(EasyConfig.ReadConfigValue(this, "max_buy_crafted_item_options", "16"), out max_options);
+            if (int.TryParse(EasyConfig.ReadConfigValue(this, "max_buy_crafted_item_options", "16"), out int parsedOptions)) max_options = parsedOptions;
 
 
             for (int i = 0; i < max_options; i++)

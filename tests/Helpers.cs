@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.Core;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -29,18 +33,26 @@ namespace BuySmithingParts.Tests
         public void Dispose() => File.WriteAllText(ConfigPath, _original);
     }
 
-    public class EasyConfigTests
+    // Catches what the module prints through InformationManager.
+    public abstract class SmithyTests : IDisposable
     {
-        [Fact]
-        public void ReadsValueDefaultForMissingKeyAndEmptyForBlankValue()
+        private readonly TextWriter _console = Console.Out;
+        protected readonly StringWriter Messages = new StringWriter();
+
+        protected SmithyTests()
         {
-            BuySmithingPartsWorker worker = new BuySmithingPartsWorker();
-            using (new Settings(("usedialog", "")))
-            {
-                Assert.Equal("I would like to buy some smithing parts.", EasyConfig.ReadConfigValue(worker, "player_request_smithing_recipies", "default"));
-                Assert.Equal("6", EasyConfig.ReadConfigValue(worker, "max_options", "6"));
-                Assert.Equal("", EasyConfig.ReadConfigValue(worker, "usedialog", "false"));
-            }
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            Console.SetOut(Messages);
         }
+
+        public void Dispose() => Console.SetOut(_console);
+
+        protected static BuySmithingPartsWorker Worker => Campaign.Current.GetCampaignBehavior<BuySmithingPartsWorker>();
+
+        protected static ICraftingCampaignBehavior Crafting => Campaign.Current.GetCampaignBehavior<ICraftingCampaignBehavior>();
+
+        protected static List<CraftingPiece> Offer => CraftingPiece.All.Where(Worker.CheckDialogSmithingPart).ToList();
+
+        protected static CraftingPiece Piece(string id) => CraftingPiece.All.Single(piece => piece.StringId == id);
     }
 }

@@ -49,7 +49,7 @@ namespace BuySmithingParts.Tests
 
         protected static BuySmithingPartsWorker Worker => Campaign.Current.GetCampaignBehavior<BuySmithingPartsWorker>();
 
-        protected static ICraftingCampaignBehavior Crafting => Campaign.Current.GetCampaignBehavior<ICraftingCampaignBehavior>();
+        protected static ICraftingCampaignBehavior CraftingBehavior => Campaign.Current.GetCampaignBehavior<ICraftingCampaignBehavior>();
 
         protected static List<CraftingPiece> Offer => CraftingPiece.All.Where(Worker.CheckDialogSmithingPart).ToList();
 

@@ -64,7 +64,7 @@ namespace BuySmithingParts.Tests
 
             Assert.True(host.Buy(1));
             host.Done();
-            Assert.True(Crafting.IsOpened(piece));
+            Assert.True(CraftingBehavior.IsOpened(piece));
             Assert.Contains("New Smithing Part Unlocked: " + piece.Name + ".", Messages.ToString());
             Assert.Equal(0, Hero.MainHero.Gold);
             Assert.Empty(Hero.MainHero.PartyBelongedTo.ItemRoster);
@@ -106,11 +106,11 @@ namespace BuySmithingParts.Tests
             Worker.OpenPart(Piece("Blade_2"), 1500);
             Assert.Contains("You cannot afford Steel Blade: it costs 2k and you have 1.00k.", Messages.ToString());
             Assert.DoesNotContain(Piece("Blade_2"), Offer);
-            Assert.False(Crafting.IsOpened(Piece("Blade_2")));
+            Assert.False(CraftingBehavior.IsOpened(Piece("Blade_2")));
 
             Worker.OpenPart(Piece("Guard_2"), 1000);
             Assert.Equal(new[] { Piece("Guard_2") }, unlocked);
-            Assert.True(Crafting.IsOpened(Piece("Guard_2")));
+            Assert.True(CraftingBehavior.IsOpened(Piece("Guard_2")));
             Assert.Equal(0, Hero.MainHero.Gold);
             Assert.Contains("You unlocked Steel Guard for 1k; you have 0 left.", Messages.ToString());
         }

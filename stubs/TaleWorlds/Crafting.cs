@@ -51,7 +51,7 @@ namespace TaleWorlds.Core
 
         public List<CraftingPiece> Pieces { get; } = new List<CraftingPiece>();
         public List<WeaponUsageData> WeaponUsageDatas { get; } = new List<WeaponUsageData>();
-        public string[] ItemHolsters { get; set; } = new string[0];
+        public string[] ItemHolsters { get; } = new string[0];
     }
 
     public class WeaponDesignElement

@@ -113,7 +113,7 @@ namespace BuySmithingParts
             int cost = 0;
             int.TryParse(EasyConfig.ReadConfigValue(this, "PieceCost_Tier_" + p.PieceTier.ToString(), "0"), out cost);
             if (cost == 0)
-                int.TryParse((10 * (Math.Pow(10, (double)p.PieceTier))).ToString(), out cost);
+                int.TryParse((10 * (Math.Pow(10, p.PieceTier))).ToString(), out cost);
             return cost;
         }
         /// <summary>
@@ -244,9 +244,9 @@ namespace BuySmithingParts
                 result = new ItemObject(source[0]);
 
                 setPrivateProp(result, "Name", new TextObject(name));
-                ((MBObjectBase)result).StringId =
-                    !string.IsNullOrEmpty(((MBObjectBase)result).StringId)
-                        ? ((MBObjectBase)result).StringId
+                result.StringId =
+                    !string.IsNullOrEmpty(result.StringId)
+                        ? result.StringId
                         : result.WeaponDesign.HashedCode;
                 setPrivateProp(result, "Id", null);
                 setPrivateProp(result, "IsReady", false);
@@ -256,7 +256,7 @@ namespace BuySmithingParts
             {
                 result = new ItemObject();
                 bool createCraftedWeapon = true; //default to showing generic weapon
-                if (EasyConfig.ReadConfigValue(this, "createCraftedWeapon", "true").ToUpper().ToString() != "TRUE")
+                if (EasyConfig.ReadConfigValue(this, "createCraftedWeapon", "true").ToUpper() != "TRUE")
                     createCraftedWeapon = false;
                 if (createCraftedWeapon)
                 {
@@ -286,14 +286,14 @@ namespace BuySmithingParts
                             }
                         }
                     }
-                    WeaponDesign wd = new WeaponDesign(CraftingTemplate.GetTemplateFromId(((MBObjectBase)basetemplate).StringId), ((object)craftingPiece.Name).ToString(), craftingpiecearray);
+                    WeaponDesign wd = new WeaponDesign(CraftingTemplate.GetTemplateFromId(basetemplate.StringId), craftingPiece.Name.ToString(), craftingpiecearray);
 
                     GenerateItem(wd, name, Settlement.CurrentSettlement.Culture, ref result, null, getPriceToUnlock(craftingPiece));
 
                 }
                 else //create generic weapon. Was created to fix bad weapons, besides thats the only difference to the original game.
                 {
-                    ((MBObjectBase)result).StringId = ((object)craftingPiece).GetHashCode().ToString();
+                    result.StringId = craftingPiece.GetHashCode().ToString();
                     InitItemObject(result, new TextObject(name), craftingPiece.MeshName);
                 }
             }
@@ -321,7 +321,7 @@ namespace BuySmithingParts
             // Appearance is taken from the pommel slot (index 3) when valid, otherwise from the
             // blade.
             float appearance = weaponDesign.UsedPieces[3].IsValid ? weaponDesign.UsedPieces[3].CraftingPiece.Appearance : weaponDesign.UsedPieces[0].CraftingPiece.Appearance;
-            ((MBObjectBase)itemObject).StringId = !string.IsNullOrEmpty(((MBObjectBase)itemObject).StringId) ? ((MBObjectBase)itemObject).StringId : weaponDesign.HashedCode;
+            itemObject.StringId = !string.IsNullOrEmpty(itemObject.StringId) ? itemObject.StringId : weaponDesign.HashedCode;
 
             var thisthing = typeof(TaleWorlds.Core.Crafting);
             MethodInfo dynMethod = thisthing.GetMethod("GetItemFlags",
@@ -342,7 +342,7 @@ namespace BuySmithingParts
             foreach (WeaponDesignElement usedPiece in craftedData.UsedPieces)
             {
                 if (usedPiece.IsValid && !craftedData.Template.Pieces.Contains(usedPiece.CraftingPiece))
-                    displayDebugMessage("The piece with id \"" + ((MBObjectBase)usedPiece.CraftingPiece).StringId + "\" is missing in the template \"" + ((MBObjectBase)craftedData.Template).StringId + "\"");
+                    displayDebugMessage("The piece with id \"" + usedPiece.CraftingPiece.StringId + "\" is missing in the template \"" + craftedData.Template.StringId + "\"");
             }
             bool flag = false;
             foreach (WeaponUsageData weaponUsageDatum in craftedData.Template.WeaponUsageDatas)
@@ -514,7 +514,7 @@ namespace BuySmithingParts
             {
                 CraftingPiece selectedpiece = currentInventory[i];
                 string itemDescription = EasyConfig.ReadConfigValue(this, "item_trade_description", "Unable to load string: item_trade_description");
-                itemDescription = itemDescription.Replace("{PieceType}", ((Enum)selectedpiece.PieceType).Description()).Replace("{PieceTier}", selectedpiece.PieceTier.ToString()).Replace("{PieceName}", selectedpiece.Name.ToString()).Replace("{PieceCost}", formatCurrency(getPriceToUnlock(selectedpiece))).Replace("{NewLine}","\n");
+                itemDescription = itemDescription.Replace("{PieceType}", selectedpiece.PieceType.Description()).Replace("{PieceTier}", selectedpiece.PieceTier.ToString()).Replace("{PieceName}", selectedpiece.Name.ToString()).Replace("{PieceCost}", formatCurrency(getPriceToUnlock(selectedpiece))).Replace("{NewLine}","\n");
                 ItemObject tempItemObjectForVisual = GenerateItem(selectedpiece, itemDescription, getPriceToUnlock(selectedpiece));
                 
                 RegisterTempItemObject(tempItemObjectForVisual);
@@ -618,7 +618,7 @@ namespace BuySmithingParts
         }
         private void RegisterTempItemObject(ItemObject _tempItemObjectForVisual)
         {
-            if (MBObjectManager.Instance.GetObject<ItemObject>(((MBObjectBase)_tempItemObjectForVisual).StringId) != null)
+            if (MBObjectManager.Instance.GetObject<ItemObject>(_tempItemObjectForVisual.StringId) != null)
                 return;
             MBObjectManager.Instance.RegisterObject<ItemObject>(_tempItemObjectForVisual);
         }

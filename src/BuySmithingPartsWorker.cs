@@ -316,22 +316,21 @@ namespace BuySmithingParts
             if (overridenData == null)
                 overridenData = new OverrideData(0f, 0, 0, 0, 0);
             // Total weight is the sum of the scaled piece weights, rounded to two decimals.
-            float num = (float)Math.Round(weaponDesign.UsedPieces.Sum((WeaponDesignElement selectedUsablePiece) => selectedUsablePiece.ScaledWeight), 2);
+            float weight = (float)Math.Round(weaponDesign.UsedPieces.Sum((WeaponDesignElement selectedUsablePiece) => selectedUsablePiece.ScaledWeight), 2);
             Game.Current.BasicModels.ItemValueModel?.CalculateValue(itemObject);
             // Appearance is taken from the pommel slot (index 3) when valid, otherwise from the
             // blade.
             float appearance = weaponDesign.UsedPieces[3].IsValid ? weaponDesign.UsedPieces[3].CraftingPiece.Appearance : weaponDesign.UsedPieces[0].CraftingPiece.Appearance;
             itemObject.StringId = !string.IsNullOrEmpty(itemObject.StringId) ? itemObject.StringId : weaponDesign.HashedCode;
 
-            var thisthing = typeof(TaleWorlds.Core.Crafting);
-            MethodInfo dynMethod = thisthing.GetMethod("GetItemFlags",
+            MethodInfo dynMethod = typeof(Crafting).GetMethod("GetItemFlags",
             BindingFlags.Static | BindingFlags.NonPublic);
             object[] args = { weaponDesign };
             // GetItemFlags is static, so the Crafting instance passed as the target is not used by
             // the call.
             ItemFlags itemProperties = (ItemFlags)dynMethod.Invoke(new Crafting(CraftingTemplate.All.First(), culture), args);
             
-            InitCraftedItemObject(ref itemObject, new TextObject("{=!}" + name), culture, itemProperties, overridenData.WeightOverriden + num, appearance, weaponDesign);
+            InitCraftedItemObject(ref itemObject, new TextObject("{=!}" + name), culture, itemProperties, overridenData.WeightOverriden + weight, appearance, weaponDesign);
             itemObject = GenerateCraftedItem(itemObject, weaponDesign, overridenData);
         }
 
@@ -344,20 +343,19 @@ namespace BuySmithingParts
                 if (usedPiece.IsValid && !craftedData.Template.Pieces.Contains(usedPiece.CraftingPiece))
                     displayDebugMessage("The piece with id \"" + usedPiece.CraftingPiece.StringId + "\" is missing in the template \"" + craftedData.Template.StringId + "\"");
             }
-            bool flag = false;
-            foreach (WeaponUsageData weaponUsageDatum in craftedData.Template.WeaponUsageDatas)
+            bool usageAdded = false;
+            foreach (WeaponUsageData weaponUsageData in craftedData.Template.WeaponUsageDatas)
             {
-                WeaponUsageData weaponUsageData = weaponUsageDatum;
                 // A usage is skipped when any valid piece lists it as unavailable.
-                bool num = !craftedData.UsedPieces.Any((WeaponDesignElement piece) => piece.IsValid && piece.CraftingPiece.UnavailableUsages.Any((string uc) => uc == weaponUsageData.WeaponUsageDataId));
-                if (!num) continue;
+                bool usable = !craftedData.UsedPieces.Any((WeaponDesignElement piece) => piece.IsValid && piece.CraftingPiece.UnavailableUsages.Any((string uc) => uc == weaponUsageData.WeaponUsageDataId));
+                if (!usable) continue;
                 WeaponComponentData weaponComponentData = new WeaponComponentData(item, weaponUsageData.WeaponClass, weaponUsageData.WeaponFlags | craftedData.WeaponFlags);
                 MethodInfo method = typeof(Crafting).GetNestedType("CraftedItemGenerationHelper", BindingFlags.NonPublic | BindingFlags.Static).GetNestedType("CraftingStats", BindingFlags.NonPublic | BindingFlags.Static).GetMethod("FillWeapon");
-                method.Invoke(this, new object[] { weaponComponentData, weaponUsageData, flag, overridenData });
+                method.Invoke(this, new object[] { weaponComponentData, weaponUsageData, usageAdded, overridenData });
                 item.AddWeapon(weaponComponentData);
-                // The first usage that is added is filled with flag false and all later ones with
+                // The first usage that is added is filled with false and all later ones with
                 // true.
-                flag = true;
+                usageAdded = true;
             }
             return item;
         }
@@ -439,8 +437,8 @@ namespace BuySmithingParts
         }
         public void InitCraftedItemObject(ref ItemObject itemObject, TextObject name, BasicCultureObject culture, ItemFlags itemProperties, float weight, float appearance, WeaponDesign craftedData)
         {
-            string text = craftedData.UsedPieces[0].CraftingPiece.BladeData?.BodyName;
-            string text2 = craftedData.UsedPieces[0].CraftingPiece.BladeData?.HolsterBodyName;
+            string bodyName = craftedData.UsedPieces[0].CraftingPiece.BladeData?.BodyName;
+            string holsterBodyName = craftedData.UsedPieces[0].CraftingPiece.BladeData?.HolsterBodyName;
 
             setPrivateProp(itemObject, "Weight", weight);
             setPrivateProp(itemObject, "Name", name);
@@ -453,8 +451,8 @@ namespace BuySmithingParts
             setPrivateProp(itemObject, "ItemHolsters", null);
             setPrivateProp(itemObject, "HolsterPositionShift", craftedData.HolsterShiftAmount);
             setPrivateProp(itemObject, "FlyingMeshName", null);
-            setPrivateProp(itemObject, "BodyName", text);
-            setPrivateProp(itemObject, "HolsterBodyName", text2 ?? text);
+            setPrivateProp(itemObject, "BodyName", bodyName);
+            setPrivateProp(itemObject, "HolsterBodyName", holsterBodyName ?? bodyName);
             setPrivateProp(itemObject, "CollisionBodyName", "");
             setPrivateProp(itemObject, "RecalculateBody", true);
             setPrivateProp(itemObject, "Culture", culture);

@@ -14,8 +14,8 @@ namespace BuySmithingParts
         {            
 			// Only campaign games get the behavior; the cast throws for any other starter type.
 			if(game.GameType is Campaign){
-            	CampaignGameStarter i = (CampaignGameStarter)gameStarter;
-				i.AddBehavior(new BuySmithingPartsWorker());
+            	CampaignGameStarter campaignGameStarter = (CampaignGameStarter)gameStarter;
+				campaignGameStarter.AddBehavior(new BuySmithingPartsWorker());
 			}
 			
             // Runs for every game type, after registration.

@@ -607,8 +607,8 @@ namespace BuySmithingParts
                     // Invoke is called with the item and a null second argument.
                     object campaignEventsOnNewItemCraftedEvent = getPrivateField(CampaignEvents.Instance, "_onNewItemCraftedEvent").GetValue(CampaignEvents.Instance);
 
-                    MethodInfo campaignEventsOnNewItemCraftedEvent2 = campaignEventsOnNewItemCraftedEvent.GetType().GetMethod("Invoke", BindingFlags.NonPublic | BindingFlags.Instance);
-                    campaignEventsOnNewItemCraftedEvent2.Invoke(campaignEventsOnNewItemCraftedEvent, parameters);
+                    MethodInfo invokeMethod = campaignEventsOnNewItemCraftedEvent.GetType().GetMethod("Invoke", BindingFlags.NonPublic | BindingFlags.Instance);
+                    invokeMethod.Invoke(campaignEventsOnNewItemCraftedEvent, parameters);
                 }
 
             }
